@@ -31,6 +31,7 @@ namespace GarteRia.Stubs.RightsIssuer
             var listener = new HttpListener();
             listener.Prefixes.Add(prefix);
             listener.Start();
+            var basePath = new Uri(prefix).AbsolutePath;
             Task.Run(() =>
             {
                 while (true)
@@ -38,7 +39,7 @@ namespace GarteRia.Stubs.RightsIssuer
                     HttpListenerContext context;
                     try { context = listener.GetContext(); }
                     catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException) { return; }
-                    Answer(new Uri(prefix).AbsolutePath, context);
+                    Answer(basePath, context);
                 }
             });
             return listener;
