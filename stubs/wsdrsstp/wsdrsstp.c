@@ -68,6 +68,12 @@ int WsdResistantService_Release(void) { return __sync_sub_and_fetch(&references,
 
 static const char *StoreFile = "wsdrights.txt";
 
+/* 1 when the store line is a right of uri, whose length is n. */
+static int is_right_of(const char *line, const char *uri, size_t n)
+{
+    return strncmp(line, uri, n) == 0 && line[n] == '\t';
+}
+
 typedef struct { int found, hasStart, hasEnd, interval; long long start, end; } Right;
 
 static Right find_right(const uint16_t *contentUri)
@@ -77,8 +83,7 @@ static Right find_right(const uint16_t *contentUri)
     size_t n = strlen(uri);
     FILE *f = fopen(StoreFile, "r");
     while (f && !r.found && fgets(line, sizeof line, f)) {
-        if (strncmp(line, uri, n) || line[n] != '\t'
-            || sscanf(line + n + 1, "%31s %31s %d", start, end, &r.interval) != 3) continue;
+        if (!is_right_of(line, uri, n) || sscanf(line + n + 1, "%31s %31s %d", start, end, &r.interval) != 3) continue;
         r.found = 1;
         r.hasStart = sscanf(start, "%lld", &r.start) == 1;
         r.hasEnd = sscanf(end, "%lld", &r.end) == 1;
@@ -102,7 +107,7 @@ int WsdRights_Remove(const uint16_t *contentUri)
     size_t n = strlen(uri), size = 0;
     FILE *out = open_memstream(&kept, &size);
     while (fgets(line, sizeof line, f))
-        if (strncmp(line, uri, n) || line[n] != '\t') fputs(line, out);
+        if (!is_right_of(line, uri, n)) fputs(line, out);
     fclose(f);
     fclose(out);
     free(uri);
