@@ -10,12 +10,12 @@ namespace GarteRia.Drm.Pub
         public int ReadAt(long position, byte[] buffer, int offset, int count)
         {
             return RsstpInterop.Stream_ReadAt(
-                this.Buddy, position, buffer, offset, count);
+                this.handle, position, buffer, offset, count);
         }
         public int GetData(int entry, byte[] data, int count, int capacity) 
         {
             int rlen = RsstpInterop.Stream_GetData(
-                this.Buddy, entry, data, count, capacity);
+                this.handle, entry, data, count, capacity);
 
             // Zero means failure; the parameterless exception reads the last native error, so no
             // call may come between.
@@ -44,15 +44,15 @@ namespace GarteRia.Drm.Pub
 
         //! members
         //! ---------------------------------------------------------------- 
-        private readonly IntPtr Buddy;
+        private readonly IntPtr handle;
 
-        public IntPtr Handle => this.Buddy;
+        public IntPtr Handle => this.handle;
 
         //! construction
         //! ----------------------------------------------------------------
         private WsdTransportSession(IntPtr handle)
         {
-            this.Buddy = handle;
+            this.handle = handle;
         }
 
         private bool disposedValue = false;
@@ -63,7 +63,7 @@ namespace GarteRia.Drm.Pub
             {
                 // Runs on both the Dispose and finalizer paths, as the handle is unmanaged; the
                 // flag ensures one close.
-                RsstpInterop.Stream_Close(this.Buddy);
+                RsstpInterop.Stream_Close(this.handle);
 
                 this.disposedValue = true;
             }
