@@ -7,23 +7,23 @@ using System.Text;
 namespace GarteRia.Toolbox.Serialization.Json.DataContractExtensions
 {
     /// <summary>
-    /// Provides extension method about the JSON-Shape serialization by DataContactJsonSerializer.
+    /// Provides extension method about the JSON-Shape serialization by DataContractJsonSerializer.
     /// </summary>
     public static class JsonSerializerEx
     {
         /// <summary>
         /// Converts a specified object to a string (JSON format) by the DataContractJsonSerializer.
         /// </summary>
-        /// <param name="lizer">A DataContractJsonSerializer instance used for conversion.</param>
+        /// <param name="serializer">A DataContractJsonSerializer instance used for conversion.</param>
         /// <param name="graph">An object for conversion.</param>
-        /// <returns>JOSN-Shape string.</returns>
-        public static string ToJson(this DataContractJsonSerializer lizer, object graph)
+        /// <returns>JSON-Shape string.</returns>
+        public static string ToJson(this DataContractJsonSerializer serializer, object graph)
         {
             // The serializer writes into a growable buffer that is disposed here; nothing leaks to
             // the caller but the resulting string.
             using (var stream = new MemoryStream())
             {
-                lizer.WriteObject(stream, graph);
+                serializer.WriteObject(stream, graph);
 
                 // ToArray copies only the written bytes, not the spare capacity of the buffer, so
                 // no trailing zero bytes appear in the text.
@@ -34,18 +34,18 @@ namespace GarteRia.Toolbox.Serialization.Json.DataContractExtensions
         /// <summary>
         /// Converts a specified string (JSON format) to an object of determined type by the DataContractJsonSerializer.
         /// </summary>
-        /// <param name="lizer">A DataContractJsonSerializer instance used for conversion.</param>
-        /// <param name="json">JOSN-Shape string.</param>
+        /// <param name="serializer">A DataContractJsonSerializer instance used for conversion.</param>
+        /// <param name="json">JSON-Shape string.</param>
         /// <returns>An instance of specified type.</returns>
         /// <exception cref="SerializationException">The specified type is not serializable.</exception>
         /// <exception cref="ArgumentException">Conversion failed.</exception>
-        public static object FromJson(this DataContractJsonSerializer lizer, string json)
+        public static object FromJson(this DataContractJsonSerializer serializer, string json)
         {
             // The JSON text is encoded as UTF-8 before parsing; a null json throws before any
             // reading starts.
             using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(json)))
             {
-                return lizer.ReadObject(stream);
+                return serializer.ReadObject(stream);
             }
         }
 
@@ -53,7 +53,7 @@ namespace GarteRia.Toolbox.Serialization.Json.DataContractExtensions
         /// Converts a specified object to a string (JSON format).
         /// </summary>
         /// <param name="graph">An object for conversion.</param>
-        /// <returns>JOSN-Shape string.</returns>
+        /// <returns>JSON-Shape string.</returns>
         public static string ToJson(object graph)
         {
             // The contract comes from the runtime type of graph, not a declared type, so a null
@@ -65,7 +65,7 @@ namespace GarteRia.Toolbox.Serialization.Json.DataContractExtensions
         /// Converts a specified string (JSON format) to an object of determined type.
         /// </summary>
         /// <param name="t">Specifies a type of the object to convert.</param>
-        /// <param name="json">JOSN-Shape string.</param>
+        /// <param name="json">JSON-Shape string.</param>
         /// <returns>An instance of specified type.</returns>
         /// <exception cref="SerializationException">The specified type is not serializable.</exception>
         /// <exception cref="ArgumentException">Conversion failed.</exception>
@@ -78,7 +78,7 @@ namespace GarteRia.Toolbox.Serialization.Json.DataContractExtensions
         /// Converts a specified string (JSON format) to an object of T type.
         /// </summary>
         /// <typeparam name="T">Type of the object to convert.</typeparam>
-        /// <param name="json">JOSN-Shape string.</param>
+        /// <param name="json">JSON-Shape string.</param>
         /// <returns>An instance of T type.</returns>
         /// <exception cref="SerializationException">The specified type is not serializable.</exception>
         /// <exception cref="ArgumentException">Conversion failed.</exception>
