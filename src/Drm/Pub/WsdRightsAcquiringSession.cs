@@ -150,7 +150,7 @@ namespace GarteRia.Drm.Pub
         {
             // Null stays null; set values go to the machine's local time zone before being
             // returned.
-            datetime = datetime == null ? (DateTime?)null : datetime.Value.ToLocalTime();
+            datetime = datetime == null ? null : datetime.Value.ToLocalTime();
         }
 
         public void RemoveAllRights()
